@@ -84,12 +84,12 @@ public static class LayoutCalculator
         {
             // Numbering is 1-based while positions start at 0 mm. Example: step 310 places the
             // designs at 0, 310 and 620.
-            items.Add(new LayoutDiagramItem(i + 1, i * step, designDimensionMm, IsGap: false));
+            items.Add(new LayoutDiagramItem(i + 1, i * step, designDimensionMm, DoesNotFit: false));
         }
 
         // The gap item is always added, even when there are no designs, and it carries the design
         // dimension as its length.
-        items.Add(new LayoutDiagramItem(result.Designs + 1, result.Designs * step, designDimensionMm, IsGap: true));
+        items.Add(new LayoutDiagramItem(result.Designs + 1, result.Designs * step, designDimensionMm, DoesNotFit: true));
 
         return items;
     }
