@@ -5,6 +5,8 @@ namespace GallaRio.Licensing;
 
 public sealed class FakeLicenceService : ILicenceService
 {
+    public FakeLicenceService(LicenceState state = LicenceState.None) => Current = new LicenceStatus(state);
+
     public LicenceStatus Current { get; private set; }
 
     public Task<LicenceStatus> ActivateAsync(string key, CancellationToken ct)
