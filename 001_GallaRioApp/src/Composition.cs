@@ -64,7 +64,7 @@ public static class Composition
         // the build warns if placeholder licensing is still wired in.
         if (useFakeLicence)
             services.Replace(ServiceDescriptor.Singleton<ILicenceService>(
-                new FakeLicenceService(LicenceState.Activated)));
+                new FakeLicenceService(LicenceState.Valid)));
         else
             WarnIfShippingPlaceholderLicensing();
 

@@ -44,7 +44,7 @@ public sealed partial class LicenceViewModel : ObservableObject
     }
 
     /// <summary>True when processing is blocked and the banner should be surfaced.</summary>
-    public bool ShowsProblem => Status.State is not LicenceState.Licensed;
+    public bool ShowsProblem => Status.State is not LicenceState.Valid;
 
     /// <summary>
     /// The banner text for a blocked state, in plain English and aimed at the person reading it rather
@@ -52,15 +52,15 @@ public sealed partial class LicenceViewModel : ObservableObject
     /// </summary>
     public string ProblemText => Status.State switch
     {
-        LicenceState.NotActivated =>
+        LicenceState.None =>
             "Processing is blocked until GallaRio is activated. Enter your licence key under Settings > Licence and click Activate.",
-        LicenceState.SeatMismatch =>
+        LicenceState.WrongMachine =>
             "This licence is registered to different hardware. If GallaRio moved to a new PC, release the seat under Settings > Licence (or ask support to force-release it), then activate again — this is a re-activation of your existing licence, not a new purchase.",
-        LicenceState.LocalStateCorrupt =>
+        LicenceState.Tampered =>
             "The licence file on this machine could not be verified and appears damaged. Re-activate under Settings > Licence to restore it.",
-        LicenceState.LocalStateUnreadable =>
+        LicenceState.Unreadable =>
             "Your licence file could not be read — another program (a backup or file-sync tool) may have it open, or Windows refused access. Processing is blocked until it can be read again. Close that program and restart GallaRio. Your licence and its seat are untouched: there is no need to re-activate, and nothing to release.",
-        LicenceState.Released =>
+        LicenceState.Deactivated =>
             "This machine's activation was released, or its record on this PC was removed, so processing is blocked. To use GallaRio here, activate again under Settings > Licence.",
         _ => string.Empty,
     };
@@ -68,16 +68,16 @@ public sealed partial class LicenceViewModel : ObservableObject
     /// <summary>One line for the settings card: who it is licensed to, when licensed.</summary>
     public string StatusSummary => Status?.State switch
     {
-        LicenceState.Licensed =>
+        LicenceState.Valid =>
             Status.Licence is { } licence
                 ? $"Licensed to {licence.Customer} — {licence.Edition} · {licence.Seats} seat(s)."
                 : "Licensed.",
-        LicenceState.NotActivated => "Not activated.",
-        LicenceState.SeatMismatch => "Registered to different hardware — needs re-activating here.",
-        LicenceState.LocalStateCorrupt => "Licence file could not be verified.",
-        LicenceState.LocalStateUnreadable =>
+        LicenceState.None => "Not activated.",
+        LicenceState.WrongMachine => "Registered to different hardware — needs re-activating here.",
+        LicenceState.Tampered => "Licence file could not be verified.",
+        LicenceState.Unreadable =>
             "Licence file could not be read — it may be in use by another program.",
-        LicenceState.Released => "Not activated on this machine — activate again to use it here.",
+        LicenceState.Deactivated => "Not activated on this machine — activate again to use it here.",
         _ => "Unknown licence state.",
     };
 
@@ -107,7 +107,7 @@ public sealed partial class LicenceViewModel : ObservableObject
 
         // Activate stays enabled in every state, so an already-licensed machine is answered
         // locally without contacting the server.
-        if (Status.State == LicenceState.Licensed)
+        if (Status.State == LicenceState.Valid)
         {
             Message = "This machine is already activated.";
             return;
@@ -128,7 +128,7 @@ public sealed partial class LicenceViewModel : ObservableObject
         {
             // ConfigureAwait(true) resumes on the UI thread. Everything after the await sets
             // properties that WPF is bound to.
-            Status = await _licence.ActivateAsync(input).ConfigureAwait(true);
+            Status = await _licence.ActivateAsync(input, CancellationToken.None).ConfigureAwait(true);
             if (Status.Licence is { } licence)
             {
                 Message = $"Activated. Licensed to {licence.Customer} ({licence.Edition}), {licence.Seats} seat(s).";
@@ -149,9 +149,9 @@ public sealed partial class LicenceViewModel : ObservableObject
             // leaves Message unchanged.
             Message = ex.Reason switch
             {
-                ActivationFailureReason.KeyNotRecognised =>
+                ActivationFailureReason.UnknownKey =>
                     "That licence key is not recognised. Check for typos, or contact support if you believe this key is correct.",
-                ActivationFailureReason.NoSeatsRemaining =>
+                ActivationFailureReason.NoSeatsFree =>
                     "Every seat on this licence is already activated. Release a seat on another machine, or contact support for more seats.",
                 ActivationFailureReason.Revoked =>
                     "This licence has been revoked. Contact support if you believe this is a mistake.",
@@ -174,11 +174,11 @@ public sealed partial class LicenceViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Release is off when this machine holds no seat to give back. In LocalStateUnreadable the
-    /// seat is untouched. SeatMismatch and LocalStateCorrupt still allow it.
+    /// Release is off when this machine holds no seat to give back. In Unreadable the
+    /// seat is untouched. WrongMachine and Tampered still allow it.
     /// </summary>
     private bool CanRelease =>
-        !IsBusy && Status.State is not (LicenceState.NotActivated or LicenceState.LocalStateUnreadable or LicenceState.Released);
+        !IsBusy && Status.State is not (LicenceState.None or LicenceState.Unreadable or LicenceState.Deactivated);
 
     [RelayCommand(CanExecute = nameof(CanRelease))]
     private async Task Release()
@@ -191,7 +191,7 @@ public sealed partial class LicenceViewModel : ObservableObject
         IsBusy = true;
         try
         {
-            await _licence.ReleaseAsync().ConfigureAwait(true);
+            await _licence.ReleaseAsync(CancellationToken.None).ConfigureAwait(true);
             // Status is read back from the service rather than assumed after the release.
             Status = _licence.Current;
             Message = "Licence seat released. You can now activate this key on another machine.";

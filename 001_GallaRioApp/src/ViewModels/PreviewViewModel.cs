@@ -67,6 +67,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     private const double CensusDpi = 72; // small, fast census renders
     private const int CensusMaxSidePx = 1200;
 
+    public bool HasArtwork => CurrentPageSize is not null;
     public double? ArtworkWidthMm => CurrentPageSize?.WidthMm;
     public double? ArtworkHeightMm => CurrentPageSize?.HeightMm;
 

@@ -5,15 +5,6 @@ using GallaRio.Imaging;
 
 namespace GallaRio.App.ViewModels;
 
-/// Lifecycle of one queued job.
-public enum QueueItemState
-{
-    Queued,
-    Running,
-    Succeeded,
-    Failed,
-}
-
 /// <summary>
 /// One queue row: a PrintJob plus its live status. Job edits (device switched → AssignDevice)
 /// are immediately persisted via AutoSave, so a job added now survives a crash mid-run.
