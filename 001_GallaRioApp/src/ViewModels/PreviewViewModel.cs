@@ -399,7 +399,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         // An invalid DPI is pulled into 50..600. Then, only if the resulting width is invalid and
         // above 2000 px, the DPI is lowered to fit 2000 px. For example, 600 DPI on a 1152 pt page
         // gives 9600 px, which becomes 125 DPI.
-        var dpi = PreviewSettings.IsValidDpi(_settings.Dpi) ? _settings.Dpi : Math.Clamp(_settings.Dpi, 50, 600);
+        double dpi = PreviewSettings.IsValidDpi(_settings.Dpi) ? _settings.Dpi : Math.Clamp(_settings.Dpi, 50, 600);
         var widthPx = PdfPageRenderer.PixelsFor(points, dpi);
         if (!PreviewSettings.IsValidWidth(widthPx) && widthPx > 2000)
             dpi = 144000d / points; // 2000 px across the page width (72 pt per inch)
