@@ -337,6 +337,9 @@ public sealed partial class MainViewModel : ObservableObject
         }
         catch (Exception ex) when (ex is PdfLoadException or IOException)
         {
+            // The preview has dropped the old document too, so nothing is left to process.
+            SourcePath = null;
+            ProcessedBefore = null;
             Preview.LoadFailureMessage = $"'{Path.GetFileName(path)}' could not be opened: {ex.Message}";
         }
     }
