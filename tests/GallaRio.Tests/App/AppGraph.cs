@@ -28,7 +28,9 @@ internal sealed class AppGraph : IDisposable
     private readonly ECDsa _vendorKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
 
     public AppGraph(IPhotoshopEngineFactory? engines = null, IQueueSourceDialog? sources = null,
-        IPhotoshopBrowseDialog? browse = null, IUpdateSource? updates = null)
+        IPhotoshopBrowseDialog? browse = null, IUpdateSource? updates = null, IPdfOpenDialog? pdf = null,
+        IDeviceEditorWindowLauncher? editor = null, IDeviceFileDialog? deviceFiles = null,
+        IImportCollisionPrompt? collisions = null, IWarningPrompt? warnings = null)
     {
         Paths = new StoragePaths(Root);
         Paths.EnsureCreated();
@@ -42,6 +44,11 @@ internal sealed class AppGraph : IDisposable
             () => "test-machine");
         Services = Composition.BuildForTests(Paths, licence,
             new PhotoshopLocator(Registry, new Files()),
+            pdfOpenDialog: pdf,
+            warningPrompt: warnings,
+            deviceEditorWindowLauncher: editor,
+            deviceFileDialog: deviceFiles,
+            importCollisionPrompt: collisions,
             photoshopBrowseDialog: browse,
             photoshopEngineFactory: engines ?? new StandInPhotoshopEngineFactory(),
             queueSourceDialog: sources,
