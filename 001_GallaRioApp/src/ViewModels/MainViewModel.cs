@@ -340,7 +340,7 @@ public sealed partial class MainViewModel : ObservableObject
             // The preview has dropped the old document too, so nothing is left to process.
             SourcePath = null;
             ProcessedBefore = null;
-            Preview.LoadFailureMessage = $"'{Path.GetFileName(path)}' could not be opened: {ex.Message}";
+            Preview.LoadFailureMessage = ex.Message;
         }
     }
 

@@ -64,8 +64,7 @@ public sealed class MainViewModelTests : IDisposable
 
         await main.OpenPdfCommand.ExecuteAsync(null);
 
-        Assert.StartsWith("'bad.pdf' could not be opened: ", main.Preview.LoadFailureMessage);
-        Assert.EndsWith("it is not a PDF or it is damaged.", main.Preview.LoadFailureMessage);
+        Assert.Equal($"'{_script.Pdf}' could not be opened: it is not a PDF or it is damaged.", main.Preview.LoadFailureMessage);
         Assert.Null(main.SourcePath);
         Assert.Null(main.ProcessedBefore);
     }
