@@ -94,6 +94,11 @@ public sealed class MainViewModelTests : IDisposable
             Assert.Equal((JobHistoryText.SucceededStatus, _device.Id), (row.Status, row.DeviceId));
             Assert.Equal(main.SourcePath, JobHistoryText.RecordedRequest(row.SettingsJson)?.SourcePdfPath);
             Assert.Equal("60/40", JobHistoryText.SpotSummary(row.SettingsJson));
+            // What OpenPdf shows when this file is opened again.
+            var store = _graph.Get<JobHistoryStore>();
+            Assert.EndsWith(" on Epson F2100 · 60/40", JobHistoryText.ProcessedBefore(
+                store.MostRecentForHash(row.SourceSha256, JobHistoryText.SucceededStatus),
+                store.MostRecentForHash(JobHistoryStore.HashFile(main.SourcePath!)), DateTimeOffset.Now));
         }
     }
 
