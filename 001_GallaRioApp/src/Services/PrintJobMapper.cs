@@ -1,5 +1,6 @@
 using GallaRio.Core.Devices;
 using GallaRio.Core.Jobs;
+using GallaRio.Imaging;
 using GallaRio.Photoshop;
 
 namespace GallaRio.App.Services;
@@ -42,7 +43,7 @@ public static class PrintJobMapper
             job.Dpi,
             job.AntiAlias,
             job.AutoSave,
-            job.RemoveTransparentPixels ? job.TransparencyThreshold : null,
+            job.RemoveTransparentPixels && TransparencyRemoval.Removes(job.TransparencyThreshold) ? job.TransparencyThreshold : null,
             new PhotoshopOutput(output.Folder, fileName, output.Format),
             spots.Select(spot => new PhotoshopSpot(
                 spot.Name,

@@ -37,6 +37,9 @@ public sealed partial class HistoryViewModel : ObservableObject
     [ObservableProperty]
     private Guid? _deviceFilter;
 
+    [RelayCommand]
+    private void ShowAllDevices() => DeviceFilter = null;
+
     /// <summary>The first day searched, from its start.</summary>
     [ObservableProperty]
     private DateTime? _from;

@@ -87,7 +87,8 @@ public sealed partial class MainViewModel : ObservableObject
         Photoshop = photoshop;
         Update = update;
 
-        var loaded = settings.Load();
+        var loaded = settings.Load(out var warning);
+        StatusMessage = warning;
         _isNavRailCollapsed = loaded.Layout.NavRailCollapsed;
 
         Queue.DeviceSource = () => SelectedDevice;
@@ -154,8 +155,10 @@ public sealed partial class MainViewModel : ObservableObject
     partial void OnIsNavRailCollapsedChanged(bool value)
     {
         var loaded = _settings.Load();
-        _settings.Save(loaded with { Layout = loaded.Layout with { NavRailCollapsed = value } });
+        StatusMessage = _settings.Save(loaded with { Layout = loaded.Layout with { NavRailCollapsed = value } }) ?? StatusMessage;
     }
+
+    partial void OnIsJobInFlightChanged(bool value) => Photoshop.IsSelectionLocked = value;
 
     /// <summary>Brings the device's values into every view model that depends on it, and remembers the choice.</summary>
     private void ApplyDevice(DeviceProfile? device)
@@ -186,7 +189,7 @@ public sealed partial class MainViewModel : ObservableObject
         // Written only when it differs, so starting up does not rewrite the settings file.
         var loaded = _settings.Load();
         if (loaded.LastDeviceId != device?.Id)
-            _settings.Save(loaded with { LastDeviceId = device?.Id });
+            StatusMessage = _settings.Save(loaded with { LastDeviceId = device?.Id }) ?? StatusMessage;
     }
 
     /// <summary>Reads the device list again and selects the device with <paramref name="selectId"/>, when it is still there.</summary>

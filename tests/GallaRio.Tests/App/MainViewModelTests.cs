@@ -5,6 +5,8 @@ using GallaRio.Core.History;
 using GallaRio.Core.Settings;
 using GallaRio.Core.Storage;
 using GallaRio.Imaging;
+using GallaRio.Photoshop;
+using GallaRio.Stubs;
 
 namespace GallaRio.Tests.App;
 
@@ -16,7 +18,7 @@ public sealed class MainViewModelTests : IDisposable
 
     public MainViewModelTests()
     {
-        _graph = new AppGraph(pdf: _script, editor: _script, deviceFiles: _script, collisions: _script, warnings: _script);
+        _graph = new AppGraph(_script, pdf: _script, editor: _script, deviceFiles: _script, collisions: _script, warnings: _script);
         _script.Folder = _graph.Root;
         _device = _graph.Device(Path.Combine(_graph.Root, "out"));
         _graph.Get<DeviceRepository>().Save(_device);
@@ -100,6 +102,56 @@ public sealed class MainViewModelTests : IDisposable
                 store.MostRecentForHash(row.SourceSha256, JobHistoryText.SucceededStatus),
                 store.MostRecentForHash(JobHistoryStore.HashFile(main.SourcePath!)), DateTimeOffset.Now));
         }
+    }
+
+    [Theory]
+    [InlineData(1, null)]
+    [InlineData(2, 2)]
+    public async Task Only_a_threshold_the_preview_removes_with_is_sent_to_photoshop(int threshold, int? sent)
+    {
+        var main = Opened("a.pdf");
+        main.JobSettings.RemoveTransparentPixels = true;
+        main.JobSettings.TransparencyThreshold = threshold;
+
+        await main.ProcessCommand.ExecuteAsync(null);
+
+        var row = Assert.Single(_graph.Get<JobHistoryStore>().Search(null, null, null, null, 10));
+        Assert.Equal(sent, JobHistoryText.RecordedRequest(row.SettingsJson)?.RemovalThreshold);
+    }
+
+    [Fact]
+    public async Task The_photoshop_selection_is_locked_while_a_job_is_in_flight()
+    {
+        _script.Answer = new TaskCompletionSource<PhotoshopResponse>();
+        var main = Opened("a.pdf");
+
+        var job = main.ProcessCommand.ExecuteAsync(null);
+        Assert.True(main.Photoshop.IsSelectionLocked);
+        Assert.False(main.Photoshop.RedetectCommand.CanExecute(null));
+        Assert.False(main.Photoshop.BrowseCommand.CanExecute(null));
+        Assert.False(main.Photoshop.SelectCandidateCommand.CanExecute(main.Photoshop.Candidates[1]));
+
+        _script.Answer.SetResult(new PhotoshopResponse(true, null, [], null, null));
+        await job;
+
+        Assert.False(main.Photoshop.IsSelectionLocked);
+        Assert.True(main.Photoshop.RedetectCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void Settings_from_a_newer_version_are_reported_and_kept_when_the_rail_is_toggled()
+    {
+        const string newer = """{ "schemaVersion": 2, "layout": { "navRailCollapsed": true } }""";
+        File.WriteAllText(_graph.Paths.SettingsFile, newer);
+        var main = Main;
+        Assert.StartsWith("Your settings were saved by a newer version of GallaRio", main.StatusMessage);
+        var warning = main.StatusMessage;
+        main.StatusMessage = null;
+
+        main.ToggleNavRailCommand.Execute(null);
+
+        Assert.Equal(newer, File.ReadAllText(_graph.Paths.SettingsFile));
+        Assert.Equal(warning, main.StatusMessage);
     }
 
     [Theory]
@@ -208,8 +260,10 @@ public sealed class MainViewModelTests : IDisposable
     }
 
     private sealed class Script : IPdfOpenDialog, IDeviceEditorWindowLauncher, IDeviceFileDialog, IImportCollisionPrompt,
-        IWarningPrompt
+        IWarningPrompt, IPhotoshopEngineFactory
     {
+        /// <summary>Set before the graph builds its engine: Photoshop answers only when the test completes it.</summary>
+        public TaskCompletionSource<PhotoshopResponse>? Answer { get; set; }
         public string Folder { get; set; } = "";
         public string? Pdf { get; set; }
         public string? ImportPath { get; set; }
@@ -237,5 +291,15 @@ public sealed class MainViewModelTests : IDisposable
             throw new InvalidOperationException("Every device here is readable.");
 
         public bool Confirm(string message) => Confirms;
+
+        public IPhotoshopEngine Create(PhotoshopSelection selection) =>
+            Answer is { } answer ? new HeldEngine(answer.Task) : new StandInPhotoshopEngine(selection);
+
+        private sealed class HeldEngine(Task<PhotoshopResponse> answer) : IPhotoshopEngine
+        {
+            public PhotoshopInstallation? Installation => null;
+
+            public Task<PhotoshopResponse> ProcessAsync(PhotoshopRequest request, CancellationToken ct) => answer;
+        }
     }
 }
