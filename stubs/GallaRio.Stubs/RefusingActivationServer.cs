@@ -4,6 +4,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace GallaRio.Stubs;
@@ -16,6 +17,7 @@ namespace GallaRio.Stubs;
 public sealed class RefusingActivationServer : IDisposable
 {
     private readonly HttpListener _listener = new();
+    private readonly CancellationTokenSource _stop = new();
     private readonly Task _loop;
 
     public RefusingActivationServer()
@@ -31,6 +33,9 @@ public sealed class RefusingActivationServer : IDisposable
 
     public void Dispose()
     {
+        // Cancelled before the listener closes: a GetContextAsync begun while it closes may never complete, and the
+        // loop must not wait for it.
+        _stop.Cancel();
         _listener.Close();
         try
         {
@@ -40,6 +45,7 @@ public sealed class RefusingActivationServer : IDisposable
         {
             // The loop ends with the listener's own exception once it is closed.
         }
+        _stop.Dispose();
     }
 
     private async Task RefuseAllAsync()
@@ -49,9 +55,10 @@ public sealed class RefusingActivationServer : IDisposable
             HttpListenerContext context;
             try
             {
-                context = await _listener.GetContextAsync();
+                context = await _listener.GetContextAsync().WaitAsync(_stop.Token);
             }
-            catch (Exception ex) when (ex is HttpListenerException or ObjectDisposedException or InvalidOperationException)
+            catch (Exception ex) when (ex is HttpListenerException or ObjectDisposedException or InvalidOperationException
+                or OperationCanceledException)
             {
                 return;
             }

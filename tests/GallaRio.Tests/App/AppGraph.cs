@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using GallaRio.App;
 using GallaRio.App.Services;
+using GallaRio.App.ViewModels;
 using GallaRio.Core.Devices;
 using GallaRio.Core.Settings;
 using GallaRio.Core.Storage;
@@ -8,6 +9,7 @@ using GallaRio.Licensing;
 using GallaRio.Photoshop;
 using GallaRio.Stubs;
 using GallaRio.Tests.Licensing;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GallaRio.Tests.App;
@@ -26,6 +28,9 @@ internal sealed class AppGraph : IDisposable
     private readonly RefusingActivationServer _server = new();
     // Only its public half is used, to verify a licence file that never exists; nothing is signed with it.
     private readonly ECDsa _vendorKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+    // The history searches the program starts without awaiting them (at start, on a retention change), and any a test
+    // starts: Dispose waits for every one, since a search still running would open history.db in a folder being deleted.
+    private readonly List<Task> _searches = [];
 
     public AppGraph(IPhotoshopEngineFactory? engines = null, IQueueSourceDialog? sources = null,
         IPhotoshopBrowseDialog? browse = null, IUpdateSource? updates = null, IPdfOpenDialog? pdf = null,
@@ -53,6 +58,15 @@ internal sealed class AppGraph : IDisposable
             photoshopEngineFactory: engines ?? new StandInPhotoshopEngineFactory(),
             queueSourceDialog: sources,
             updateSource: updates);
+
+        var history = Get<HistoryViewModel>();
+        foreach (var command in new IAsyncRelayCommand[] { history.SearchCommand, history.LoadMoreCommand })
+            command.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(IAsyncRelayCommand.ExecutionTask) && command.ExecutionTask is { } search)
+                    lock (_searches)
+                        _searches.Add(search);
+            };
     }
 
     public string Root { get; } = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -83,6 +97,11 @@ internal sealed class AppGraph : IDisposable
 
     public void Dispose()
     {
+        Task[] searches;
+        lock (_searches)
+            searches = [.. _searches];
+        // A search that failed has already reported it through its command; here it only has to have ended.
+        Task.WhenAll(searches).ContinueWith(_ => { }).Wait();
         Services.Dispose();
         _server.Dispose();
         _vendorKey.Dispose();
