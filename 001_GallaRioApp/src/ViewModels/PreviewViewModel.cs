@@ -312,6 +312,9 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
                 if (!_pageCache.TryGetValue(key, out var buffer))
                 {
                     buffer = PdfPageRenderer.Render(document, pageIndex, dpi);
+                    // Only the latest page is kept, so paging or a width change never piles up
+                    // full-size buffers.
+                    _pageCache.Clear();
                     _pageCache[key] = buffer; // cache only what this generation actually rendered
                 }
                 return (buffer, buffer.HasAnyTransparency(), AlphaCensus.Of(buffer), key, size);
@@ -594,6 +597,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
                 if (!_pageCache.TryGetValue(key, out var buffer))
                 {
                     buffer = PdfPageRenderer.Render(document, pageIndex, dpi);
+                    _pageCache.Clear();
                     _pageCache[key] = buffer;
                 }
                 return (buffer, key);
