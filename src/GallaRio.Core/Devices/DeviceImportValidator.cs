@@ -42,7 +42,7 @@ public static partial class DeviceImportValidator
 
         // Only schema version 1 is accepted; widening this range needs matching read support for
         // the new shape.
-        if (profile.SchemaVersion is < 1 or > 1)
+        if (profile.SchemaVersion is < 1 or > DeviceProfile.CurrentSchemaVersion)
             errors.Add($"Schema version {profile.SchemaVersion} is not supported by this version of GallaRio.");
 
         if (string.IsNullOrWhiteSpace(profile.Name))
@@ -60,15 +60,15 @@ public static partial class DeviceImportValidator
         else
         {
             if (!DeviceDefaults.IsValidDpi(profile.Defaults.Dpi))
-                errors.Add($"DPI must be between {72} and {2880} " +
+                errors.Add($"DPI must be between {DeviceDefaults.MinDpi} and {DeviceDefaults.MaxDpi} " +
                            $"(was {profile.Defaults.Dpi}).");
 
             if (profile.Defaults.PageNumber < 1)
                 errors.Add($"Page number must be 1 or greater (was {profile.Defaults.PageNumber}).");
 
             if (!DeviceDefaults.IsValidTransparencyThreshold(profile.Defaults.TransparencyThreshold))
-                errors.Add($"Transparency threshold must be between {0} " +
-                           $"and {255} (was {profile.Defaults.TransparencyThreshold}).");
+                errors.Add($"Transparency threshold must be between {DeviceDefaults.MinTransparencyThreshold} " +
+                           $"and {DeviceDefaults.MaxTransparencyThreshold} (was {profile.Defaults.TransparencyThreshold}).");
         }
 
         if (profile.Output is null)
@@ -83,12 +83,12 @@ public static partial class DeviceImportValidator
         else
         {
             if (!DeviceMedia.IsValidPaperWidth(profile.Media.PaperWidthMm))
-                errors.Add($"Paper width must be between {1} and " +
-                           $"{5000} mm (was {profile.Media.PaperWidthMm}).");
+                errors.Add($"Paper width must be between {DeviceMedia.MinPaperWidthMm} and " +
+                           $"{DeviceMedia.MaxPaperWidthMm} mm (was {profile.Media.PaperWidthMm}).");
 
             if (!DeviceMedia.IsValidDesignDistance(profile.Media.DesignDistanceMm))
-                errors.Add($"Design distance must be between {0} and " +
-                           $"{5000} mm (was {profile.Media.DesignDistanceMm}).");
+                errors.Add($"Design distance must be between {DeviceMedia.MinDesignDistanceMm} and " +
+                           $"{DeviceMedia.MaxDesignDistanceMm} mm (was {profile.Media.DesignDistanceMm}).");
         }
 
         if (profile.Preview is null)

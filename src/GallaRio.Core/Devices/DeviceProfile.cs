@@ -103,7 +103,7 @@ public sealed record DeviceProfile(
           Folder: null,
           Format: OutputFormat.Tiff,
           FileNameTemplate: DefaultFileNameTemplate),
-      Media: new DeviceMedia(DeviceMedia.FallbackPaperWidthMm, 8),
+      Media: new DeviceMedia(DeviceMedia.FallbackPaperWidthMm, DeviceMedia.FallbackDesignDistanceMm),
       Preview: new DevicePreview(DefaultCheckColor),
       Spots: Array.Empty<SpotDefinition>());
 }

@@ -151,10 +151,8 @@ public sealed class DeviceRepository
         // repair line.
         if (storedDefaults is not null && storedDefaults.Dpi != repaired.Defaults.Dpi)
         {
-            // The range in this text is written out by hand, so it must be kept in step with the
-            // limits that repair enforces.
             yield return $"Repaired {which}: its DPI of {storedDefaults.Dpi} is outside " +
-                         $"72–2880, so " +
+                         $"{DeviceDefaults.MinDpi}–{DeviceDefaults.MaxDpi}, so " +
                          $"{repaired.Defaults.Dpi} is used instead.";
         }
 
@@ -164,14 +162,14 @@ public sealed class DeviceRepository
             if (storedMedia.PaperWidthMm != repaired.Media.PaperWidthMm)
             {
                 yield return $"Repaired {which}: its paper width of {storedMedia.PaperWidthMm} mm is outside " +
-                             $"1–5000 mm, so " +
+                             $"{DeviceMedia.MinPaperWidthMm}–{DeviceMedia.MaxPaperWidthMm} mm, so " +
                              $"{repaired.Media.PaperWidthMm} mm is used instead.";
             }
 
             if (storedMedia.DesignDistanceMm != repaired.Media.DesignDistanceMm)
             {
                 yield return $"Repaired {which}: its design distance of {storedMedia.DesignDistanceMm} mm is " +
-                             $"outside 0–5000 mm, " +
+                             $"outside {DeviceMedia.MinDesignDistanceMm}–{DeviceMedia.MaxDesignDistanceMm} mm, " +
                              $"so {repaired.Media.DesignDistanceMm} mm is used instead.";
             }
         }

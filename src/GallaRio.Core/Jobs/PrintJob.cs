@@ -8,7 +8,7 @@ public sealed record PrintJob(
     bool AutoSave,
     DeviceProfile Device,
     bool RemoveTransparentPixels = false,
-    int TransparencyThreshold = 255)
+    int TransparencyThreshold = DeviceDefaults.DefaultTransparencyThreshold)
 {
     /// <summary>
     /// Rebuilt on every read from Device.Spots, and left out of record equality.

@@ -47,10 +47,10 @@ public static class LayoutCalculator
         double designsMm = (count * z) - gapMm;
         // Example: 310 − (1000 − 920) = 230 mm. This is clamped at zero so the result is never
         // negative.
-        double gapLength = Math.Max(0.0, z - (paperWidthMm - designsMm));
+        double spaceMissingMm = Math.Max(0.0, z - (paperWidthMm - designsMm));
         // Gaps are excluded here. Example: 3 × 300 / 1000 × 100 = 90 %.
         double designPercent = (count * designDimensionMm / paperWidthMm) * 100.0;
-        return new LayoutResult(count, designsMm, gapLength, designPercent);
+        return new LayoutResult(count, designsMm, spaceMissingMm, designPercent);
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public sealed class SettingsStore
         {
             // Format version 1 is the highest this build reads. A missing file yields null and
             // falls back to the defaults, and both paths pass through Normalised before use.
-            return (JsonStore.Read<AppSettings>(paths.SettingsFile, 1) ?? AppSettings.Default).Normalised();
+            return (JsonStore.Read<AppSettings>(paths.SettingsFile, AppSettings.CurrentSchemaVersion) ?? AppSettings.Default).Normalised();
         }
         catch (FutureSchemaException ex)
         {
@@ -87,7 +87,7 @@ public sealed class SettingsStore
         {
             // The returned settings are discarded. This read exists only to find out which
             // exception, if any, the file raises.
-            JsonStore.Read<AppSettings>(paths.SettingsFile, 1);
+            JsonStore.Read<AppSettings>(paths.SettingsFile, AppSettings.CurrentSchemaVersion);
             return null;
         }
         catch (FutureSchemaException ex)
