@@ -101,14 +101,14 @@ public static class Composition
         services.AddSingleton<IDeviceEditorWindowLauncher, DeviceEditorWindowLauncher>();
         services.AddSingleton<ISettingsWindowLauncher, SettingsWindowLauncher>();
         services.AddSingleton<IShellLauncher, ShellLauncher>();
-        // Task 29: builds the engine the SwitchablePhotoshopEngine runs for a given selection.
+        // Builds the engine the SwitchablePhotoshopEngine runs for a given selection.
         // Swapped non-interactively by BuildForTests.
         services.AddSingleton<IPhotoshopEngineFactory, PhotoshopComEngineFactory>();
-        // Task 17: the real activation licence service, built once from the vendor key and
+        // The real activation licence service, built once from the vendor key and
         // activation server above.
-        services.AddSingleton<ILicenceService>(_ => BuildActivationLicenceService(
-            _.GetRequiredService<StoragePaths>()));
-        // Update source, Task 22: the Velopack-backed source pointed at the feed URL above. Tests
+        services.AddSingleton<ILicenceService>(provider => BuildActivationLicenceService(
+            provider.GetRequiredService<StoragePaths>()));
+        // Update source: the Velopack-backed source pointed at the feed URL above. Tests
         // never construct VelopackUpdateSource; a non-interactive stand-in takes its place
         // (RegisterForTests).
         services.AddSingleton<IUpdateSource>(_ => new VelopackUpdateSource(PlaceholderUpdateFeedUrl));
@@ -216,16 +216,16 @@ public static class Composition
     {
         // Compared by ordinal string equality; a build that only differs in whitespace or Base64
         // padding would not match and so would not warn.
-        if (PlaceholderVendorPublicKeyBase64 == KnownTask18PlaceholderVendorPublicKeyBase64)
+        if (PlaceholderVendorPublicKeyBase64 == KnownPlaceholderVendorPublicKeyBase64)
             Log.Warning(
-                "GallaRio is running with the Task 18 PLACEHOLDER vendor licence public key "
+                "GallaRio is running with the PLACEHOLDER vendor licence public key "
                 + "(Composition.PlaceholderVendorPublicKeyBase64). No real licence can ever verify against it, so every "
                 + "paying customer would be blocked from Process. THIS BUILD IS NOT FIT FOR RELEASE.");
         // Only a warning is logged; startup continues either way, so a release check has to look
         // for this log line.
-        if (PlaceholderActivationServerBaseUrl == KnownTask18PlaceholderActivationServerBaseUrl)
+        if (PlaceholderActivationServerBaseUrl == KnownPlaceholderActivationServerBaseUrl)
             Log.Warning(
-                "GallaRio is running with the Task 18 PLACEHOLDER activation server URL {Url} "
+                "GallaRio is running with the PLACEHOLDER activation server URL {Url} "
                 + "(Composition.PlaceholderActivationServerBaseUrl). THIS BUILD IS NOT FIT FOR RELEASE.",
                 PlaceholderActivationServerBaseUrl);
     }
@@ -239,9 +239,9 @@ public static class Composition
     {
         // Checked on every Build, including with the fake licence, because the update source is
         // always the Velopack one in production.
-        if (PlaceholderUpdateFeedUrl == KnownTask22PlaceholderUpdateFeedUrl)
+        if (PlaceholderUpdateFeedUrl == KnownPlaceholderUpdateFeedUrl)
             Log.Warning(
-                "GallaRio is running with the Task 22 PLACEHOLDER update feed URL {Url} "
+                "GallaRio is running with the PLACEHOLDER update feed URL {Url} "
                 + "(Composition.PlaceholderUpdateFeedUrl). No real update manifest lives there, so the update "
                 + "check will never find anything to offer. THIS BUILD IS NOT FIT FOR RELEASE.",
                 PlaceholderUpdateFeedUrl);
@@ -265,7 +265,7 @@ public static class Composition
         services.AddSingleton(paths);
         services.AddSingleton<SettingsStore>();
         services.AddSingleton<DeviceRepository>();
-        // Task 24: the WPF-free shell catalog.
+        // The WPF-free shell catalog.
         services.AddSingleton<ShellCatalog>();
         // A factory rather than a type registration so EnsureCreated runs exactly once, when the
         // store is first resolved.
@@ -296,7 +296,7 @@ public static class Composition
                 settings.Photoshop?.ManualProgId,
                 settings.Photoshop?.ManualExecutablePath);
         });
-        // Task 29: the one engine instance the whole process shares — fronts whichever
+        // The one engine instance the whole process shares — fronts whichever
         // Photoshop PhotoshopSelection resolved at startup, built through the registered
         // IPhotoshopEngineFactory. Registered under both its own concrete type and
         // IPhotoshopEngine (one instance, two service types) so every constructor that takes
@@ -345,13 +345,13 @@ public static class Composition
     /// Held as static readonly rather than const, so the comparisons above are made at run time
     /// instead of being folded into constants.
     /// </summary>
-    private static readonly string KnownTask18PlaceholderVendorPublicKeyBase64 =
+    private static readonly string KnownPlaceholderVendorPublicKeyBase64 =
         "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEpBSGomBiIpzbthumw2ll3SIznm3+2aqaVx20mgNQo5YClIQ7WbRzow8ffidstRrGIL3GF6101zQFlt7NCztgFw==";
 
-    private static readonly string KnownTask18PlaceholderActivationServerBaseUrl =
+    private static readonly string KnownPlaceholderActivationServerBaseUrl =
         "https://activate.gallario.invalid/";
 
-    private static readonly string KnownTask22PlaceholderUpdateFeedUrl =
+    private static readonly string KnownPlaceholderUpdateFeedUrl =
         "https://updates.gallario.invalid/";
 
     /// <summary>Shared by both <c>BuildServiceProvider</c> calls: validates on build that every

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using GlyphPoint = System.Windows.Point;
 using GallaRio.App.ViewModels;
 
 namespace GallaRio.App.Behaviors;
@@ -21,7 +20,7 @@ public static class PreviewZoom
     /// pointer position.
     /// </summary>
     private static readonly DependencyProperty DragPointProperty =
-        DependencyProperty.RegisterAttached("DragPoint", typeof(GlyphPoint?), typeof(PreviewZoom));
+        DependencyProperty.RegisterAttached("DragPoint", typeof(Point?), typeof(PreviewZoom));
 
     public static void SetTransform(DependencyObject element, ViewTransform value) => element.SetValue(TransformProperty, value);
     public static ViewTransform? GetTransform(DependencyObject element) => (ViewTransform?)element.GetValue(TransformProperty);
@@ -139,7 +138,7 @@ public static class PreviewZoom
     private static void OnMouseMove(object sender, MouseEventArgs e)
     {
         if (sender is not FrameworkElement element
-            || element.GetValue(DragPointProperty) is not GlyphPoint from)
+            || element.GetValue(DragPointProperty) is not Point from)
         {
             return;
         }
@@ -179,7 +178,7 @@ public static class PreviewZoom
     /// <summary>
     /// Zooms one step per event, whatever the wheel delta's size; only its sign matters.
     /// </summary>
-    internal static void Wheel(FrameworkElement element, GlyphPoint pointer, int delta)
+    internal static void Wheel(FrameworkElement element, Point pointer, int delta)
     {
         var transform = GetTransform(element);
         if (transform is null || delta == 0)
@@ -191,22 +190,22 @@ public static class PreviewZoom
         ReportViewport(element);
         // Offsets are relative to the centre. On a 400 by 300 host, a pointer at (300,100) gives
         // (100,-50).
-        var offset = pointer.X - element.ActualWidth / 2;
+        var offsetX = pointer.X - element.ActualWidth / 2;
         var offsetY = pointer.Y - element.ActualHeight / 2;
         if (delta > 0)
         {
-            transform.ZoomInAt(offset, offsetY);
+            transform.ZoomInAt(offsetX, offsetY);
         }
         else
         {
-            transform.ZoomOutAt(offset, offsetY);
+            transform.ZoomOutAt(offsetX, offsetY);
         }
     }
 
     /// <summary>
     /// Pans by the raw pointer movement in host coordinates.
     /// </summary>
-    internal static void Drag(FrameworkElement element, GlyphPoint from, GlyphPoint to)
+    internal static void Drag(FrameworkElement element, Point from, Point to)
     {
         var transform = GetTransform(element);
         if (transform is null)

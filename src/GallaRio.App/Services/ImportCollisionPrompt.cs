@@ -12,9 +12,9 @@ public sealed class ImportCollisionPrompt : IImportCollisionPrompt
     {
         var answer = Wpf.MessageBox.Show(
             $"'{incoming.Name}' matches an existing device, '{existing.Name}'.\n\n" +
-            $"Yes — Replace the existing device with the imported one.\n" +
-            $"No — Keep both (the import gets a new name).\n" +
-            $"Cancel — Do not import.",
+            "Yes — Replace the existing device with the imported one.\n" +
+            "No — Keep both (the import gets a new name).\n" +
+            "Cancel — Do not import.",
             "Import device",
             Wpf.MessageBoxButton.YesNoCancel,
             Wpf.MessageBoxImage.Question);
