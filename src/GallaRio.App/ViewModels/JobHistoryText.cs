@@ -109,7 +109,7 @@ public static class JobHistoryText
             // A record that parses but lacks schema 1, an output or a spot list counts the same as
             // no record, so a malformed or newer entry drops the numbers instead of showing half
             // of them.
-            return request is { Schema: 1, Output: not null, Spots: not null } ? request : null;
+            return request is { Schema: PhotoshopRequest.CurrentSchema, Output: not null, Spots: not null } ? request : null;
         }
         catch (JsonException)
         {

@@ -64,7 +64,7 @@ public sealed partial class JobSettingsViewModel : ObservableObject
         }
     }
 
-    private int _dpi = 600;
+    private int _dpi = DeviceDefaults.FallbackDpi;
 
     [ObservableProperty]
     private bool _antiAlias = true;
@@ -92,7 +92,7 @@ public sealed partial class JobSettingsViewModel : ObservableObject
             }
         }
     }
-    private int _transparencyThreshold = 255;
+    private int _transparencyThreshold = DeviceDefaults.DefaultTransparencyThreshold;
 
     /// <summary>
     /// Opt-in flag (off by default). While off, soft areas produce a warning; while on,
@@ -210,11 +210,11 @@ public sealed partial class JobSettingsViewModel : ObservableObject
         PageNumber = 1;
         // This goes through the field for the same reason as in LoadFrom, and the single event at
         // the end covers it.
-        _dpi = 600; // in range by construction
+        _dpi = DeviceDefaults.FallbackDpi; // in range by construction
         OnPropertyChanged(nameof(Dpi));
         DpiValidationError = null;
         AntiAlias = true;
-        TransparencyThreshold = 255;
+        TransparencyThreshold = DeviceDefaults.DefaultTransparencyThreshold;
         RemoveTransparentPixels = false;
         AutoSave = false;
         OnPropertyChanged(nameof(ProducedSpots));

@@ -60,7 +60,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     private int _pageCount = 1;
     private bool CanGoBack => PageNumber > 1;
     private bool CanGoForward => PageNumber < PageCount;
-    [ObservableProperty, NotifyPropertyChangedFor("HasArtwork"), NotifyPropertyChangedFor(nameof(ArtworkWidthMm)), NotifyPropertyChangedFor(nameof(ArtworkHeightMm))]
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasArtwork)), NotifyPropertyChangedFor(nameof(ArtworkWidthMm)), NotifyPropertyChangedFor(nameof(ArtworkHeightMm))]
     private PageSize? _currentPageSize;
     [ObservableProperty] private AlphaCensus? _alphaCensus;
     private Task _censusWork = Task.CompletedTask;
@@ -402,9 +402,9 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
         // An invalid DPI is pulled into 50..600. Then, only if the resulting width is invalid and
         // above 2000 px, the DPI is lowered to fit 2000 px. For example, 600 DPI on a 1152 pt page
         // gives 9600 px, which becomes 125 DPI.
-        double dpi = PreviewSettings.IsValidDpi(_settings.Dpi) ? _settings.Dpi : Math.Clamp(_settings.Dpi, 50, 600);
+        double dpi = PreviewSettings.IsValidDpi(_settings.Dpi) ? _settings.Dpi : Math.Clamp(_settings.Dpi, PreviewSettings.MinDpi, PreviewSettings.MaxDpi);
         var widthPx = PdfPageRenderer.PixelsFor(points, dpi);
-        if (!PreviewSettings.IsValidWidth(widthPx) && widthPx > 2000)
+        if (!PreviewSettings.IsValidWidth(widthPx) && widthPx > PreviewSettings.MaxWidthPx)
             dpi = 144000d / points; // 2000 px across the page width (72 pt per inch)
         return Math.Max(1, dpi);
     }
@@ -465,12 +465,12 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     /// <summary>Restores the default check colour when no device profile is active.</summary>
     public void ClearDevice()
     {
-        _checkColor = Rgb.Parse("#FF00FF");
+        _checkColor = Rgb.Parse(DeviceProfile.DefaultCheckColor);
         FireAndForgetPaneUpdate(PreviewPaneKind.Check);
     }
 
     /// <summary>Applies the chosen output-ink spot's modification and under-percentages to the next underbase preview.</summary>
-    public void SetUnderbaseSpot(GallaRio.Core.Devices.SpotModification modification, int modifyValuePx, int underWhitePercent, int underColorPercent, int fuzziness, int jobDpi)
+    public void SetUnderbaseSpot(SpotModification modification, int modifyValuePx, int underWhitePercent, int underColorPercent, int fuzziness, int jobDpi)
     {
         // A job DPI below 1 is raised to 1.
         _underbaseSpot = new UnderbaseSpotSettings(modification, modifyValuePx, underWhitePercent, underColorPercent, fuzziness, Math.Max(1, jobDpi));
@@ -478,7 +478,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     }
 
     private IReadOnlyList<SpotViewModel> _underbaseSpots = [];
-    private int _underbaseJobDpi = 600;
+    private int _underbaseJobDpi = DeviceDefaults.FallbackDpi;
 
     /// <summary>
     /// The output-ink spots the Underbase pane offers as tabs. The previously selected spot stays
@@ -707,7 +707,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
 
     internal void SetHasAlphaForTest(bool hasAlpha) => UpdateHasAlpha(hasAlpha);
 
-    internal GallaRio.Imaging.PdfDocument? DocumentForTest => _document;
+    internal PdfDocument? DocumentForTest => _document;
     internal Task LastRenderForTest => _lastRender;
     internal int RemovalThresholdForTest => _removalThreshold;
     internal Task PendingWorkForTest => Task.WhenAll(_lastPaneWork.Append(_lastRender).Append(_censusWork));
@@ -745,7 +745,7 @@ public sealed partial class PreviewViewModel : ObservableObject, IDisposable
     {
         // 96 DPI keeps 1px == 1 WPF device-independent pixel: the zoom transform and
         // overlay geometry are defined in that space.
-        var bitmap = new WriteableBitmap(buffer.Width, buffer.Height, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null);
+        var bitmap = new WriteableBitmap(buffer.Width, buffer.Height, 96, 96, PixelFormats.Bgra32, null);
         bitmap.WritePixels(new Int32Rect(0, 0, buffer.Width, buffer.Height), buffer.Pixels, buffer.Stride, 0);
         return bitmap;
     }

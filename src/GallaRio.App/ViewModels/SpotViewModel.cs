@@ -18,7 +18,7 @@ public sealed partial class SpotViewModel : ObservableObject
     public const int MaxPercent = 100;
 
     [ObservableProperty]
-    private int _fuzziness = 15;
+    private int _fuzziness = SpotDefinition.DefaultFuzziness;
 
     /// <summary>
     /// Each new row gets its own id; the definition constructor replaces it with the stored one.
@@ -65,9 +65,9 @@ public sealed partial class SpotViewModel : ObservableObject
     [ObservableProperty]
     private bool _output = true;
 
-    private int _underWhitePercent = 60;
+    private int _underWhitePercent = SpotDefinition.DefaultUnderWhitePercent;
 
-    private int _underColorPercent = 40;
+    private int _underColorPercent = SpotDefinition.DefaultUnderColorPercent;
 
     /// <summary>
     /// Editable under-white option. Values are clamped to the 0..100 range; the edge
